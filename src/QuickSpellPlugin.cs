@@ -670,7 +670,7 @@ namespace GarreRel.FateQuickSpell
             {
                 Finish(false);
             }
-            harmony?.UnpatchSelf();
+            harmony?.UnpatchAll(Guid);
         }
 
         // ---- The pointer ---------------------------------------------- //

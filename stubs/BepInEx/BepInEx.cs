@@ -18,13 +18,11 @@ namespace BepInEx
     {
         public readonly string GUID;
         public readonly string Name;
-        public readonly string Version;
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
     }
 

@@ -369,8 +369,8 @@ namespace GarreRel.FateQuickSpell
                     + ", panel " + (candidate.isActiveAndEnabled ? "up" : "not up") + ".");
             }
             Player player = Player.PlayerChar;
-            SpellData active = player == null ? null : player.GetActiveSpell;
-            if (active == null)
+            SpellData activeSpell = player == null ? null : player.GetActiveSpell;
+            if (activeSpell == null)
             {
                 return;
             }
@@ -378,7 +378,7 @@ namespace GarreRel.FateQuickSpell
             for (int index = 0; index < slots.Length; index++)
             {
                 SpellSlot slot = slots[index];
-                if (slot == null || !slot.gameObject.activeSelf || slot.ActiveSpell != active)
+                if (slot == null || !slot.gameObject.activeSelf || slot.ActiveSpell != activeSpell)
                 {
                     continue;
                 }

@@ -406,8 +406,7 @@ namespace GarreRel.FateQuickSpell
             }
             lastFrame = Time.frameCount;
 
-            SpellbookRadialUI candidate = panel;
-            if (candidate == null)
+            if (panel == null)
             {
                 return;
             }
@@ -441,7 +440,7 @@ namespace GarreRel.FateQuickSpell
             // as movement.
             PinPointer();
 
-            SpellSlot[] slots = Slots(candidate);
+            SpellSlot[] slots = Slots(panel);
             if (slots == null || slots.Length == 0)
             {
                 return;

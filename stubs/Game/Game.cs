@@ -92,13 +92,8 @@ namespace Tableflip
             PlayerChar = this;
         }
 
-        // Only a spell on the wheel can be made active.
         public bool SetActiveSpell(SpellData data)
         {
-            if (!ActiveSpellWheel.Contains(data))
-            {
-                return false;
-            }
             activeSpell = data;
             return true;
         }
